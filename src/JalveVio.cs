@@ -84,12 +84,12 @@ namespace JalveVio
 		public void RunDynamics(string aDynLoc)
 		{
 			// Get our Dynamics.Set File
-			string pthDynamicsExe = "\"" + Path.Combine(aDynLoc, "DYNAMICS.EXE") + "\"";
+			string pthDynamicsExe = Path.Combine(aDynLoc, "DYNAMICS.EXE");
 			string pthDynamicsSet = "\"" + Path.Combine(aDynLoc, "DYNAMICS.SET") + "\"";
 			Thread.Sleep(2000); // Give dynamics a chance to wrap up
 
-			// Both paths are quoted, so install folders with spaces still reach the host as single
-			// arguments.
+			// The set path is quoted, so install folders with spaces still reach the host as a single
+			// argument; FileName is one path and needs no quotes.
 			var psi = new ProcessStartInfo { WorkingDirectory = aDynLoc, Arguments = string.Format("{0} /CNKONLY", pthDynamicsSet), FileName = pthDynamicsExe };
 			string message = string.Format("About to run:{0}{1} {2}{0}In Directory: {3}", Environment.NewLine
 										   , psi.FileName, psi.Arguments, psi.WorkingDirectory);

@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.Configuration.Install;
 using System.IO;
+using System.Threading;
 using Xunit;
 
 namespace JalveVio.Tests
@@ -87,6 +89,23 @@ namespace JalveVio.Tests
 
 			Assert.Equal("", File.ReadAllText(Path.Combine(dir, "DYNAMICS.SET")));
 			Assert.False(File.Exists(Path.Combine(dir, "00123.DIC")));
+		}
+
+		[Fact]
+		public void CommitStartsHostInTargetDir()
+		{
+			var dir = NewDir("client dir");
+			File.Copy("DYNAMICS.EXE", Path.Combine(dir, "DYNAMICS.EXE"));
+			var installer = Installer(dir, null);
+			var state = new Hashtable();
+
+			installer.Install(state);
+			installer.Commit(state);
+
+			// The host is started, not awaited.
+			var log = Path.Combine(dir, "DYNAMICS.LOG");
+			for (var i = 0; i < 100 && !(File.Exists(log) && new FileInfo(log).Length > 0); i++) Thread.Sleep(100);
+			Assert.Equal(string.Format("{0} {0}/DYNAMICS.SET /CNKONLY\n", dir), File.ReadAllText(log));
 		}
 	}
 }
