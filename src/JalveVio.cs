@@ -158,24 +158,21 @@ namespace JalveVio
 
 		/// <summary>
 		/// Writes the same layout InternalParse reads, so a parsed file round-trips. An empty
-		/// module list yields an empty string, which Uninstall would write over the set file.
+		/// module list still keeps the count (0) and the workstation line.
 		/// </summary>
 		public override string ToString()
 		{
 			var sb = new System.Text.StringBuilder();
 
-			if (ModuleList.Count > 0)
+			sb.AppendLine($"{ModuleList.Count}");
+			foreach (var mod in ModuleList)
 			{
-				sb.AppendLine($"{ModuleList.Count}");
-				foreach (var mod in ModuleList)
-				{
-					sb.AppendLine(mod.toModuleString());
-				}
-				sb.AppendLine(Workstation);
-				foreach (var mod in ModuleList)
-				{
-					sb.AppendLine(mod.toDictionaryString());
-				}
+				sb.AppendLine(mod.toModuleString());
+			}
+			sb.AppendLine(Workstation);
+			foreach (var mod in ModuleList)
+			{
+				sb.AppendLine(mod.toDictionaryString());
 			}
 			return sb.ToString();
 		}

@@ -81,13 +81,13 @@ namespace JalveVio.Tests
 		}
 
 		[Fact]
-		public void UninstallOfOnlyModuleWritesEmptySet()
+		public void UninstallOfOnlyModuleKeepsCountAndWorkstation()
 		{
 			var dir = SetWithDic("1", "123", "Add-On", "WS01", "00123.DIC", "F123.DIC", "R123.DIC");
 
 			Installer(dir, "123").Uninstall(null);
 
-			Assert.Equal("", File.ReadAllText(Path.Combine(dir, "DYNAMICS.SET")));
+			Assert.Equal(Text("0", "WS01"), File.ReadAllText(Path.Combine(dir, "DYNAMICS.SET")));
 			Assert.False(File.Exists(Path.Combine(dir, "00123.DIC")));
 		}
 
