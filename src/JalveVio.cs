@@ -99,6 +99,7 @@ namespace JalveVio
 			// launch and not the end of unpacking.
 			var proc = Process.Start(psi);
 			Trace.WriteLine(string.Format("{0}:\tBack from Unchunking Add-On", DateTime.Now));
+			proc?.Dispose(); // Releases the handle only; the host keeps running.
 		}
 
 		/// <summary> Clean up any resources being used. </summary>
