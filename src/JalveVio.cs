@@ -143,16 +143,16 @@ namespace JalveVio
 			int modCount = int.Parse(fileLines[0]);
 			// Workstation
 			Workstation = fileLines[modCount * 2 + 1]?.Trim();
-			int after3 = modCount * 2 + 2;
+			int dictStart = modCount * 2 + 2;
 			for (int i = 0; i < modCount; i++)
 			{
 				int index = i * 2 + 1;
 				ModuleList.Add(new DynamicsSetModule {
 					ModuleID = int.Parse(fileLines[index])
 					,ModuleName = fileLines[index + 1]?.Trim()
-					,MainDictionary = fileLines[after3 + i * 3]?.Trim()
-					,FormsDictionary = fileLines[after3 + i * 3 + 1]?.Trim()
-					,ReportsDictionary = fileLines[after3 + i * 3 + 2]?.Trim()
+					,MainDictionary = fileLines[dictStart + i * 3]?.Trim()
+					,FormsDictionary = fileLines[dictStart + i * 3 + 1]?.Trim()
+					,ReportsDictionary = fileLines[dictStart + i * 3 + 2]?.Trim()
 				});
 			}
 		}
