@@ -59,12 +59,12 @@ namespace JalveVio
 			// and the dictionary "00123.DIC".
 			string fmtModID = moduleID.ToString().PadLeft(5, '0');
 			string dynamicsSetPath = Path.Combine(dynLoc, "DYNAMICS.SET");
-			string dddArchivePath = Path.Combine(dynLoc, string.Format("DYN{0}.SET", fmtModID));
+			string setArchivePath = Path.Combine(dynLoc, string.Format("DYN{0}.SET", fmtModID));
 
 			var dynSet = new DynamicsSet(dynamicsSetPath);
 
 			//Backup the original file
-			File.Copy(dynamicsSetPath, dddArchivePath, true);
+			File.Copy(dynamicsSetPath, setArchivePath, true);
 			// The backup is taken before any edit, so an unknown ID leaves both the original and
 			// the backup file in place.
 			var modRemove = dynSet.ModuleList.FirstOrDefault(fd => fd.ModuleID == moduleID);
@@ -74,9 +74,9 @@ namespace JalveVio
 			File.WriteAllText(dynamicsSetPath, dynSet.ToString());
 
 			// Check if things were successful
-			if (File.Exists(dddArchivePath) && File.Exists(dynamicsSetPath))
+			if (File.Exists(setArchivePath) && File.Exists(dynamicsSetPath))
 			{
-				File.Delete(dddArchivePath); // Get rid of our archive
+				File.Delete(setArchivePath); // Get rid of our archive
 				var dicFile = Path.Combine(dynLoc, string.Format("{0}.DIC", fmtModID));
 				if (File.Exists(dicFile)) File.Delete(dicFile);
 			}
